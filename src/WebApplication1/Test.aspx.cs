@@ -15,7 +15,6 @@ using System.Web.UI.HtmlControls;
 using Telerik.Web.UI;
 
 using BL.BusinessManager;
-using Global;
 
 namespace WebApplication1
 {
@@ -216,7 +215,7 @@ namespace WebApplication1
 
                 try
                 {
-                    Session["ContractHierarchy_ConditionTableDataSet"] = dt;
+                    Session["ContractHierarchy_ConditionTableDataSet"] = ds.ConditionType;
                     
                 }
                 catch (Exception)
@@ -291,8 +290,33 @@ namespace WebApplication1
             RadGridHierarchy_Collapse();
         }
 
+        /// <summary>
+        /// Adds the "&lt;Code&gt;_Percentage" and "&lt;Code&gt;_Amount" columns of every condition type to the
+        /// hierarchy table in session and to all four grid levels, the mirror of
+        /// DeleteConditionFieldsfromGrid.
+        /// </summary>
         private void GenerateConditionFields4Grid()
         {
+            DataTable dtMaterialHierarchy = GetMaterialHierarchyDataTableFiltered("", false);
+
+            foreach (ContractDataSet.ConditionTypeRow row in GetConditionTypeDataTable().Rows)
+            {
+                string tmpcolumnnamePercentage = row.Code + STRPercentage;
+                string tmpcolumnnameAmount = row.Code + STRAmount;
+
+                dtMaterialHierarchy.Columns.Add(tmpcolumnnamePercentage, typeof(decimal));
+                dtMaterialHierarchy.Columns.Add(tmpcolumnnameAmount, typeof(decimal));
+
+                // "ROOT" Ebene and the three detail levels below it
+                GridTableView GridTableViewCurrentLevel = RadGridHierarchy.MasterTableView;
+                for (int level = 0; level < 4; level++)
+                {
+                    AddColumn(GridTableViewCurrentLevel, row.Code + " %", tmpcolumnnamePercentage, 10);
+                    AddColumn(GridTableViewCurrentLevel, row.Code + " Amount", tmpcolumnnameAmount, 10);
+                    if (level < 3)
+                        GridTableViewCurrentLevel = GridTableViewCurrentLevel.DetailTables[0];
+                }
+            }
         }
 
         private DataTable GetMaterialHierarchyDataTableFiltered(string ParentCode, bool initial)
@@ -446,7 +470,7 @@ namespace WebApplication1
                     }
                 }
 
-                if (Convert.ToInt32(rowMaterialHierarchy["ContractPositionState"]) == (int)ContractPositionState.Rejected)
+                if (Convert.ToInt32(rowMaterialHierarchy["ContractPositionState"]) == (int)ContractPositionStateEnum.Rejected)
                 {
                     DeeperNode.HasRejectedSubValues = true;
                 }
@@ -602,6 +626,8 @@ namespace WebApplication1
 
         protected void RadGridHierarchy_DetailTableDataBind(object sender, Telerik.Web.UI.GridDetailTableDataBindEventArgs e)
         {
+            string parentCode = e.DetailTableView.ParentItem.GetDataKeyValue("MaterialHierarchyNodeCode").ToString();
+            e.DetailTableView.DataSource = GetMaterialHierarchyDataTableFiltered(parentCode, false);
         }
 
         protected void RadGridHierarchy_PreRender(object sender, System.EventArgs e)
