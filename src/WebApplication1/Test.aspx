@@ -93,6 +93,7 @@
         </MasterTableView>
       </telerik:RadGrid>
     </asp:Panel>
+    <asp:Button ID="ButtonSave" runat="server" Text="Save" OnClick="ButtonSave_Click" />
     <telerik:RadInputManager ID="RadInputManager1" runat="server">
       <telerik:NumericTextBoxSetting BehaviorID="NumericBehavior1" />
     </telerik:RadInputManager>

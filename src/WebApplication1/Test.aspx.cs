@@ -169,6 +169,11 @@ namespace WebApplication1
             }
         }
 
+        protected void ButtonSave_Click(object sender, EventArgs e)
+        {
+            SaveMaterialHierarchyConditionsToContract(dsContract);
+        }
+
         /// <summary>
         /// Order matters here. Condition types go into session before the hierarchy is loaded, and
         /// the table is stored in session before FillDeeperNodeInformation reads it.

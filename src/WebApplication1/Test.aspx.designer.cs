@@ -17,5 +17,7 @@ namespace WebApplication1
         protected global::Telerik.Web.UI.RadGrid RadGridHierarchy;
 
         protected global::Telerik.Web.UI.RadInputManager RadInputManager1;
+
+        protected global::System.Web.UI.WebControls.Button ButtonSave;
     }
 }

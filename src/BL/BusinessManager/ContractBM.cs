@@ -127,7 +127,8 @@ namespace BL.BusinessManager
                                              where r.RowState != DataRowState.Deleted &&
                                              r.ContractPositionID == drContractPosition.ID
                                              select r;
-                        foreach (var crossTableRow in crossTableRows)
+                        // ToList takes a snapshot: deleting an added link removes it from the table.
+                        foreach (var crossTableRow in crossTableRows.ToList())
                             crossTableRow.Delete();
 
 
