@@ -24,11 +24,12 @@ namespace WebApplication1.Tests
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Url = "http://127.0.0.1:" + port + "/Test.aspx";
+            Url = "http://127.0.0.1:" + port + "/";
 
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "run.sh")))
                 root = Path.GetDirectoryName(root);
+            SiteRoot = Path.Combine(root, "src", "WebApplication1");
             // setsid makes the script a process group of its own, so Dispose stops it with nginx and the FastCGI server.
             var start = new ProcessStartInfo("setsid", "./run.sh")
             {
@@ -46,7 +47,7 @@ namespace WebApplication1.Tests
                 try
                 {
                     using (var client = new HttpClient())
-                        if (client.GetAsync(Url).Result.StatusCode == HttpStatusCode.OK)
+                        if (client.GetAsync(Url + "Test.aspx").Result.StatusCode == HttpStatusCode.OK)
                             return;
                 }
                 catch (AggregateException) { }
@@ -56,6 +57,8 @@ namespace WebApplication1.Tests
         }
 
         public string Url { get; }
+
+        public string SiteRoot { get; }
 
         public void Dispose()
         {
@@ -70,7 +73,7 @@ namespace WebApplication1.Tests
         private readonly HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
         private readonly string url;
 
-        public Browser(Site site) { url = site.Url; }
+        public Browser(Site site, string page = "Test.aspx") { url = site.Url + page; }
 
         public string Html { get; private set; }
 

@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace WebApplication1.Tests
@@ -8,9 +9,14 @@ namespace WebApplication1.Tests
         private const string Top = "RadGridHierarchy$mv$";
         private const string UnderA = Top + "n0$v0$";
         private const string UnderB = Top + "n1$v0$";
+        private readonly Site site;
         private readonly Browser browser;
 
-        public SiteTests(Site site) { browser = new Browser(site); }
+        public SiteTests(Site site)
+        {
+            this.site = site;
+            browser = new Browser(site);
+        }
 
         [Fact]
         public void OpeningThePageShowsTheFirstPageOfTheContractsHierarchyInEditMode()
@@ -85,6 +91,38 @@ namespace WebApplication1.Tests
 
             browser.Open();
             Assert.Equal(new[] { "5", "" }, new[] { browser.Value(Top + "i1$K2_Amount"), browser.Value(Top + "i2$K2_Amount") });
+        }
+    
+        [Fact]
+        public void AHostingPageReplacesTheConditionColumnsOfAllLevels()
+        {
+            // A page that hosts the grid: Test.aspx's markup, switching to another condition type once it has loaded.
+            string host = Path.Combine(site.SiteRoot, "HostTest.aspx");
+            File.WriteAllText(host, File.ReadAllText(Path.Combine(site.SiteRoot, "Test.aspx")).Replace("<!DOCTYPE html>", @"
+<script runat=""server"">
+protected void Page_LoadComplete(object sender, EventArgs e)
+{
+    if (IsPostBack) return;
+    DeleteConditionFieldsfromGrid();
+    var conditionTypes = new WebApplication1.ContractDataSet.ConditionTypeDataTable();
+    conditionTypes.Rows.Add(7, ""Z9"");
+    SetMaterialHierarchyByContract((WebApplication1.ContractDataSet)Session[""ContractDataSet""], false, 8, 3, conditionTypes, DateTime.Now, DateTime.Now);
+}
+</script>"));
+            try
+            {
+                var hosted = new Browser(site, "HostTest.aspx");
+                Assert.DoesNotContain(">K1 %</th>", hosted.Open());
+                Assert.Contains(">Z9 %</th>", hosted.Html);
+
+                hosted.Click(Top + "i0$ec");
+                Assert.Equal(new[] { "", null, "" }, new[] { hosted.Value(Top + "i0$Z9_Amount"), hosted.Value(Top + "i0$K1_Amount"), hosted.Value(UnderA + "i0$Z9_Amount") });
+                Assert.Contains("width:650px", hosted.Html);
+            }
+            finally
+            {
+                File.Delete(host);
+            }
         }
     }
 }
