@@ -30,7 +30,7 @@ namespace WebApplication1
         public class ContractRow : DataRow
         {
             internal ContractRow(DataRowBuilder builder) : base(builder) { }
-            public int ID { get => (int)this["ID"]; set => this["ID"] = value; }
+            public int ID => (int)this["ID"];
         }
 
         public class ContractPositionDataTable : TypedTable<ContractPositionRow>
@@ -53,7 +53,7 @@ namespace WebApplication1
             public int MaterialHierarchyNodeID { get => (int)this["MaterialHierarchyNodeID"]; set => this["MaterialHierarchyNodeID"] = value; }
             public int RequestPositionID { get => (int)this["RequestPositionID"]; set => this["RequestPositionID"] = value; }
             public short StatusID { get => (short)this["StatusID"]; set => this["StatusID"] = value; }
-            public decimal NetPrice { get => (decimal)this["NetPrice"]; set => this["NetPrice"] = value; }
+            public decimal NetPrice => (decimal)this["NetPrice"];
             public bool NetPriceBelowLimit { get => (bool)this["NetPriceBelowLimit"]; set => this["NetPriceBelowLimit"] = value; }
             public decimal VolumeTarget { get => (decimal)this["VolumeTarget"]; set => this["VolumeTarget"] = value; }
             public decimal VolumeRequested { get => (decimal)this["VolumeRequested"]; set => this["VolumeRequested"] = value; }
@@ -93,8 +93,8 @@ namespace WebApplication1
         public class ConditionTypeRow : DataRow
         {
             internal ConditionTypeRow(DataRowBuilder builder) : base(builder) { }
-            public int ID { get => (int)this["ID"]; set => this["ID"] = value; }
-            public string Code { get => this["Code"] as string; set => this["Code"] = value; }
+            public int ID => (int)this["ID"];
+            public string Code => this["Code"] as string;
         }
 
         public class RemarkDataTable : TypedTable<RemarkRow>
