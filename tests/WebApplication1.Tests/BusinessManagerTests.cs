@@ -172,5 +172,28 @@ namespace WebApplication1.Tests
             Assert.Equal(new object[] { 1, 3m, 0m }, new[] { added["ConditionTypeID"], added["Percentage"], added["Amount"] });
             Assert.Equal(8m, Assert.Single(Links(ds, -5))["Amount"]);
         }
+
+        [Fact]
+        public void FillContractAgainBeforeSavingKeepsThePendingChanges()
+        {
+            // The stored contract, then Save clicked twice with the same values.
+            ContractDataSet ds = Contract();
+            Position(ds, 5, 1, volumeTarget: 1m);
+            Link(ds, 5, 1, 1m, 1m);
+            ds.AcceptChanges();
+            var hierarchy = Hierarchy(
+                new object[] { 1, "A", null, 1, "PRODH", 0, null },
+                new object[] { 2, "B", null, 1, "PRODH", 0, null });
+            hierarchy.Rows[0]["VolumeTarget"] = 10m;
+            hierarchy.Rows[0]["K1_Percentage"] = 2m;
+            hierarchy.Rows[1]["K2_Amount"] = 8m;
+            new ContractBM().FillContractDataSetWithHierarchyNodeConditions(ds, ds.ConditionType, hierarchy);
+            new ContractBM().FillContractDataSetWithHierarchyNodeConditions(ds, ds.ConditionType, hierarchy);
+
+            Assert.Equal(new[] { DataRowState.Modified, DataRowState.Added },
+                ds.ContractPosition.Select("", "MaterialHierarchyNodeID").Select(p => p.RowState).ToArray());
+            Assert.Equal(new[] { DataRowState.Modified, DataRowState.Added },
+                ds.ContractPosition_rl_ConditionType.Select("", "ConditionTypeID").Select(l => l.RowState).ToArray());
+        }
     }
 }

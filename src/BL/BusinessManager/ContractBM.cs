@@ -99,7 +99,8 @@ namespace BL.BusinessManager
                 string _Amount = "_Amount";
                 string strNetPrice = "NetPrice";
 
-                if (dsContract.ContractPosition.Rows.Count > 0)
+                // Select() leaves out positions that are marked deleted.
+                if (dsContract.ContractPosition.Select().Length > 0)
                 {
                     // New positions get negative temporary IDs, counted down from the smallest
                     // existing ID or from 0. For example, with a minimum ID of -3 the next new row
@@ -108,6 +109,9 @@ namespace BL.BusinessManager
                     tempContractPositionRowID = Convert.ToInt32(dsContract.ContractPosition.Select("ID = Min(ID)")[0]["ID"]);
                     if (tempContractPositionRowID > 0)
                         tempContractPositionRowID = 0;
+                    // New positions get the line numbers after the highest existing one.
+                    if (dsContract.ContractPosition.Compute("Max(ContractLine)", "") is short maxContractLine)
+                        contractLine = (short)(maxContractLine + 1);
                 }
 
                 DataTable dtHierarchyNodeSortedConditions = getFilledTable(dtMaterialHierarchy, dtConditionType);
@@ -163,12 +167,13 @@ namespace BL.BusinessManager
                             (ContractDataSet.ContractPositionRow)dsContract.ContractPosition.NewRow();
                         CurrentContractPositionRow.ID = tempContractPositionRowID;
                         CurrentContractPositionRow.ContractID = contractID;
-                        CurrentContractPositionRow.ContractLine = contractLine;
+                        CurrentContractPositionRow.ContractLine = contractLine++;
                         CurrentContractPositionRow.NetPriceBelowLimit = false;
                         CurrentContractPositionRow.StatusID = 0;
                     }
                     else
                         CurrentContractPositionRow = (ContractDataSet.ContractPositionRow)drFoundContractPosition[0];
+                    DataRowState positionState = CurrentContractPositionRow.RowState;
 
                     CurrentContractPositionRow.UpdateUser = "test";
                     CurrentContractPositionRow.UpdateFunction = "ContractBM.FillContractDataSetWithHierarchyNodeConditions";
@@ -261,6 +266,7 @@ namespace BL.BusinessManager
                                     (ContractDataSet.ContractPosition_rl_ConditionTypeRow)dsContract.ContractPosition_rl_ConditionType.NewRow();
                             }
 
+                            DataRowState conditionState = rowPositionCondition.RowState;
                             rowPositionCondition.ContractPositionID = CurrentContractPositionRow.ID;
                             rowPositionCondition.ConditionTypeID = rowConditionType.ID;
                             rowPositionCondition.CascadingTrue = true;
@@ -276,16 +282,15 @@ namespace BL.BusinessManager
                             rowPositionCondition.Percentage = percentage ?? 0;
                             rowPositionCondition.Amount = amount ?? 0;
 
-                            //überprüfung ob rows identisch sind
-                            if (DataRowComparer.Default.Equals(rowTemp2, rowPositionCondition))
+                            //überprüfung ob rows identisch sind; only a link without pending changes is set back
+                            if (conditionState == DataRowState.Unchanged && DataRowComparer.Default.Equals(rowTemp2, rowPositionCondition))
                             {
                                 rowPositionCondition.AcceptChanges();
                             }
                             else
                                 isDirty = true;
 
-                            // The new link row is added after the comparison, so it is still Added
-                            // and its AcceptChanges call has no lasting effect on the insert.
+                            // The new link row is added after the comparison, so it is still Added.
                             if (addCheck)
                             {
                                 dsContract.ContractPosition_rl_ConditionType.AddContractPosition_rl_ConditionTypeRow(rowPositionCondition);
@@ -299,15 +304,12 @@ namespace BL.BusinessManager
                     }
 
                     //Alle Daten auf unchange setzen (Differenzerkennung)
+                    // Only a position without pending changes from before this run is set back.
                     if (DataRowComparer.Default.Equals(rowTemp, CurrentContractPositionRow) &&
-                        !isDirty && CurrentContractPositionRow.RowState != DataRowState.Added)
+                        !isDirty && positionState == DataRowState.Unchanged)
                     {
                         CurrentContractPositionRow.AcceptChanges();
                     }
-
-                    // contractLine counts every processed node, including existing positions,
-                    // although only new positions get it assigned.
-                    contractLine++;
                 }
             }
         }
