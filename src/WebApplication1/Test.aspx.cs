@@ -363,10 +363,14 @@ namespace WebApplication1
         }
 
         /// <summary>
-        /// This field is static, so one dictionary is shared by every instance of this page in the
-        /// application domain. FillDeeperNodeInformation replaces it as a whole.
+        /// Kept in session, so each user has a dictionary of their own. FillDeeperNodeInformation
+        /// replaces it as a whole.
         /// </summary>
-        public static Dictionary<string, DeeperNodeInformationClass> dictDeeperNodeInformation = new Dictionary<string, DeeperNodeInformationClass>();
+        public Dictionary<string, DeeperNodeInformationClass> dictDeeperNodeInformation
+        {
+            get { return (Dictionary<string, DeeperNodeInformationClass>)Session["ContractHierarchy_DeeperNodeInformation"] ?? new Dictionary<string, DeeperNodeInformationClass>(); }
+            set { Session["ContractHierarchy_DeeperNodeInformation"] = value; }
+        }
 
         /// <summary>
         /// Value copy of the node totals. DeeperNodeInformationClass holds the same fields so they
