@@ -131,8 +131,6 @@ namespace WebApplication1
         {
             dtPageLifecycleRuntime = DateTime.Now;
 
-            DateTime start = DateTime.Now;
-
             SetGridWidth();
 
             if (!Page.IsPostBack)
@@ -161,7 +159,6 @@ namespace WebApplication1
         /// </summary>
         public void SaveMaterialHierarchyConditionsToContract(ContractDataSet dsContract)
         {
-            DateTime start = DateTime.Now;
             if (GetConditionTypeDataTable() != null)
             {
                 SaveGridValues();
@@ -213,7 +210,6 @@ namespace WebApplication1
             {
                 ContractDataSet ds = new ContractDataSet();
                 ds.EnforceConstraints = false;
-                ContractDataSet.ConditionTypeDataTable dt = new ContractDataSet.ConditionTypeDataTable();
 
                 string strPathData = System.Web.HttpContext.Current.Request.MapPath(System.Web.HttpContext.Current.Request.ApplicationPath);
                 ds.ReadXml(strPathData + "conditiontabledataset.xml");
@@ -335,7 +331,6 @@ namespace WebApplication1
         /// </summary>
         private DataTable GetMaterialHierarchyDataTableFiltered(string ParentCode, bool initial, int ContractID)
         {
-            DateTime start = DateTime.Now;
             MaterialHierarchyDataSet ds;
             MaterialHierarchyDataSet.MaterialHierarchyDataTable dtMaterialHierarchy = new MaterialHierarchyDataSet.MaterialHierarchyDataTable();
 
@@ -416,7 +411,6 @@ namespace WebApplication1
         /// </summary>
         private void FillDeeperNodeInformation()
         {
-            dictDeeperNodeInformation = null;
             dictDeeperNodeInformation = new Dictionary<string, DeeperNodeInformationClass>();
 
             DataTable dtMaterialHierarchy = GetMaterialHierarchyDataTableFiltered("ROOT", false);
@@ -429,8 +423,7 @@ namespace WebApplication1
         /// </summary>
         private DeeperNodeInformation GetActiveConditionsFromDict(string CurrentCode)
         {
-            DeeperNodeInformation DeeperNode;
-            DeeperNode = new DeeperNodeInformation();
+            DeeperNodeInformation DeeperNode = new DeeperNodeInformation();
 
             if (dictDeeperNodeInformation.ContainsKey(CurrentCode))
             {
@@ -446,9 +439,7 @@ namespace WebApplication1
         /// </summary>
         private DeeperNodeInformation GetActiveConditions(string CurrentCode)
         {
-            DateTime start = DateTime.Now;
-            DeeperNodeInformation DeeperNode;
-            DeeperNode = new DeeperNodeInformation();
+            DeeperNodeInformation DeeperNode = new DeeperNodeInformation();
 
             DataTable dtMaterialHierarchy = GetMaterialHierarchyDataTableFiltered(CurrentCode, false);
             ContractDataSet.ConditionTypeDataTable conditiontype = GetConditionTypeDataTable();
@@ -510,7 +501,6 @@ namespace WebApplication1
         /// </summary>
         private void SetProductData(GridDataItem item, ref DataTable dtMaterialHierarchy)
         {
-            DateTime start = DateTime.Now;
             if (item.SavedOldValues.Count > 0)
             {
                 if (item.GetDataKeyValue("MaterialHierarchyNodeID") != null)
@@ -626,7 +616,6 @@ namespace WebApplication1
 
         protected void RadGridHierarchy_NeedDataSource(object sender, GridNeedDataSourceEventArgs e)
         {
-            DateTime start = DateTime.Now;
             if (!e.IsFromDetailTable)
             {
                 RadGridHierarchy.DataSource= GetMaterialHierarchyDataTableFiltered("ROOT", false);
@@ -699,7 +688,6 @@ namespace WebApplication1
 
         protected void RadGridHierarchy_ItemCreated(object sender, GridItemEventArgs e)
         {
-            DateTime start = DateTime.Now;
             // Only items in edit mode have the text boxes that get configured here.
             if (e.Item is GridEditableItem && e.Item.IsInEditMode)
             {
@@ -772,18 +760,15 @@ namespace WebApplication1
 
         protected void RadGridHierarchy_ItemDataBound(object sender, Telerik.Web.UI.GridItemEventArgs e)
         {
-            DateTime start = DateTime.Now;
             if (e.Item is GridEditableItem && e.Item.IsInEditMode)
             {
                 GridDataItem item = (GridDataItem)e.Item;
 
                 bool ExistConditions = false;
-                bool ExistRejectedSubValues = false;
                 ((TextBox)((GridEditableItem)item)["VolumeRequested"].Controls[0]).Width = Unit.Pixel(50);
                 ((TextBox)((GridEditableItem)item)["VolumeTarget"].Controls[0]).Width = Unit.Pixel(50);
 
-                DeeperNodeInformation tmpNode;
-                tmpNode = new DeeperNodeInformation();
+                DeeperNodeInformation tmpNode = new DeeperNodeInformation();
 
                 string tmpMRDR_ID = ((GridEditableItem)item).GetDataKeyValue("Material_MARA_ID").ToString();
                 string tmpMaterialHierarchyNodeCode = ((GridEditableItem)item).GetDataKeyValue("MaterialHierarchyNodeCode").ToString();

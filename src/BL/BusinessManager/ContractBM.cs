@@ -275,8 +275,7 @@ namespace BL.BusinessManager
                             rowPositionCondition.UpdateUser = "test";
 
 
-                            ContractDataSet.ContractPosition_rl_ConditionTypeRow rowTemp2 = null;
-                            rowTemp2 = (ContractDataSet.ContractPosition_rl_ConditionTypeRow)dsContract.ContractPosition_rl_ConditionType.NewRow();
+                            ContractDataSet.ContractPosition_rl_ConditionTypeRow rowTemp2 = (ContractDataSet.ContractPosition_rl_ConditionTypeRow)dsContract.ContractPosition_rl_ConditionType.NewRow();
                             rowTemp2.ItemArray = rowPositionCondition.ItemArray;  //dummy row damit man ein verglich machen kann
 
                             rowPositionCondition.Percentage = percentage ?? 0;
