@@ -519,7 +519,7 @@ namespace WebApplication1
                             // An empty net price and a net price of "0" are both stored as DBNull,
                             // so zero never counts as an entered price.
                             if (tmpNetPrice != "" && tmpNetPrice != "0")
-                            { rowMaterialHierarchy[tmpColumnName] = Convert.ToDecimal(tmpNetPrice.ToString(), new CultureInfo("en")); }
+                            { rowMaterialHierarchy[tmpColumnName] = Convert.ToDecimal(tmpNetPrice, new CultureInfo("en")); }
                             else
                                 rowMaterialHierarchy[tmpColumnName] = System.DBNull.Value;
 
@@ -527,13 +527,13 @@ namespace WebApplication1
                             // Unlike the net price, a volume of "0" is kept as 0; only empty text
                             // becomes DBNull.
                             if (tmpVolumeTarget != "")
-                            { rowMaterialHierarchy["VolumeTarget"] = Convert.ToDecimal(tmpVolumeTarget.ToString(), new CultureInfo("en")); }
+                            { rowMaterialHierarchy["VolumeTarget"] = Convert.ToDecimal(tmpVolumeTarget, new CultureInfo("en")); }
                             else
                                 rowMaterialHierarchy["VolumeTarget"] = System.DBNull.Value;
 
                             string tmpVolumeRequested = ((TextBox)item["VolumeRequested"].Controls[0]).Text;
                             if (tmpVolumeRequested != "")
-                            { rowMaterialHierarchy["VolumeRequested"] = Convert.ToDecimal(tmpVolumeRequested.ToString(), new CultureInfo("en")); }
+                            { rowMaterialHierarchy["VolumeRequested"] = Convert.ToDecimal(tmpVolumeRequested, new CultureInfo("en")); }
                             else
                                 rowMaterialHierarchy["VolumeRequested"] = System.DBNull.Value;
                         }
@@ -549,13 +549,13 @@ namespace WebApplication1
                             {
                                 string test = ((TextBox)item[tmpcolumnnameAmount].Controls[0]).Text;
                                 if (test != "")
-                                { rowMaterialHierarchy[tmpcolumnnameAmount] = Convert.ToDecimal(test.ToString(), new CultureInfo("en")); }
+                                { rowMaterialHierarchy[tmpcolumnnameAmount] = Convert.ToDecimal(test, new CultureInfo("en")); }
                                 else
                                     rowMaterialHierarchy[tmpcolumnnameAmount] = System.DBNull.Value;
 
                                 string test2 = ((TextBox)item[tmpcolumnnamePercentage].Controls[0]).Text;
                                 if (test2 != "")
-                                { rowMaterialHierarchy[tmpcolumnnamePercentage] = Convert.ToDecimal(test2.ToString(), new CultureInfo("en")); }
+                                { rowMaterialHierarchy[tmpcolumnnamePercentage] = Convert.ToDecimal(test2, new CultureInfo("en")); }
                                 else
                                     rowMaterialHierarchy[tmpcolumnnamePercentage] = System.DBNull.Value;
                             }
@@ -765,23 +765,23 @@ namespace WebApplication1
                 GridDataItem item = (GridDataItem)e.Item;
 
                 bool ExistConditions = false;
-                ((TextBox)((GridEditableItem)item)["VolumeRequested"].Controls[0]).Width = Unit.Pixel(50);
-                ((TextBox)((GridEditableItem)item)["VolumeTarget"].Controls[0]).Width = Unit.Pixel(50);
+                ((TextBox)item["VolumeRequested"].Controls[0]).Width = Unit.Pixel(50);
+                ((TextBox)item["VolumeTarget"].Controls[0]).Width = Unit.Pixel(50);
 
                 DeeperNodeInformation tmpNode = new DeeperNodeInformation();
 
-                string tmpMRDR_ID = ((GridEditableItem)item).GetDataKeyValue("Material_MARA_ID").ToString();
-                string tmpMaterialHierarchyNodeCode = ((GridEditableItem)item).GetDataKeyValue("MaterialHierarchyNodeCode").ToString();
+                string tmpMRDR_ID = item.GetDataKeyValue("Material_MARA_ID").ToString();
+                string tmpMaterialHierarchyNodeCode = item.GetDataKeyValue("MaterialHierarchyNodeCode").ToString();
                 if (tmpMRDR_ID == "")
                 {
                     tmpNode = GetActiveConditionsFromDict(tmpMaterialHierarchyNodeCode);
-                    ((GridEditableItem)item)["CondCount"].Text = tmpNode.ActiveCount.ToString() + " / " + tmpNode.Count.ToString();
+                    item["CondCount"].Text = tmpNode.ActiveCount.ToString() + " / " + tmpNode.Count.ToString();
                 }
                 else
                 {
-                    TableCell tc1 = ((GridEditableItem)item)["MRDR"];
-                    TableCell tc2 = ((GridEditableItem)item)["SalesStatus"];
-                    TableCell tc3 = ((GridEditableItem)item)["Code"];
+                    TableCell tc1 = item["MRDR"];
+                    TableCell tc2 = item["SalesStatus"];
+                    TableCell tc3 = item["Code"];
 
                     string strErrorMessage = "";
 
@@ -807,10 +807,10 @@ namespace WebApplication1
                     tc3.ToolTip = strErrorMessage;
                 }
 
-                TableCell tcell = (TableCell)((GridEditableItem)item)["Node"];
+                TableCell tcell = item["Node"];
                 tcell.ToolTip = tmpMaterialHierarchyNodeCode;
 
-                System.Web.UI.WebControls.Image btt = (((GridEditableItem)item)["columnNodeInfo"].Controls[0] as System.Web.UI.WebControls.Image);
+                System.Web.UI.WebControls.Image btt = (item["columnNodeInfo"].Controls[0] as System.Web.UI.WebControls.Image);
 
                 string tmpimage = "~/css/img/blank.gif";
                 string tmptooltip = "";
@@ -823,7 +823,7 @@ namespace WebApplication1
                 if (tmpMRDR_ID == "")
                 {
                     item.BackColor = _COLORHeader;
-                    ((TextBox)((GridEditableItem)item)["Node"].Controls[0]).BackColor = _COLORHeader;
+                    ((TextBox)item["Node"].Controls[0]).BackColor = _COLORHeader;
                 }
                 else
                 {
