@@ -76,8 +76,8 @@ namespace BL.BusinessManager
                             rowDT["NetPriceBelowLimit"] = rowCP.NetPriceBelowLimit;
                             rowDT["ContractPositionState"] = (int)rowCP.StatusID;
 
-                            var args = "RefID = " + rowCP.ID + " and RemarkTypeID = " + 1;
-                            // Only remarks of type 1 are used, and only the first match is shown.
+                            var args = "RefID = " + rowCP.ID + " and RemarkTypeID = " + (int)RemarkTypeEnum.ContractPosition_Reject_Reason;
+                            // Only reject reasons (type 1) are used, and only the first match is shown.
                             var foundRemarkRows = (ContractDataSet.RemarkRow[])dsContract.Remark.Select(args);
                             if (foundRemarkRows.Count() > 0)
                             {
