@@ -547,15 +547,15 @@ namespace WebApplication1
                             // condition type exists as a TextBox.
                             if (item[tmpcolumnnameAmount].Controls.Count > 0 && item[tmpcolumnnameAmount].Controls[0] is TextBox)
                             {
-                                string test = ((TextBox)item[tmpcolumnnameAmount].Controls[0]).Text;
-                                if (test != "")
-                                { rowMaterialHierarchy[tmpcolumnnameAmount] = Convert.ToDecimal(test, new CultureInfo("en")); }
+                                string tmpAmount = ((TextBox)item[tmpcolumnnameAmount].Controls[0]).Text;
+                                if (tmpAmount != "")
+                                { rowMaterialHierarchy[tmpcolumnnameAmount] = Convert.ToDecimal(tmpAmount, new CultureInfo("en")); }
                                 else
                                     rowMaterialHierarchy[tmpcolumnnameAmount] = System.DBNull.Value;
 
-                                string test2 = ((TextBox)item[tmpcolumnnamePercentage].Controls[0]).Text;
-                                if (test2 != "")
-                                { rowMaterialHierarchy[tmpcolumnnamePercentage] = Convert.ToDecimal(test2, new CultureInfo("en")); }
+                                string tmpPercentage = ((TextBox)item[tmpcolumnnamePercentage].Controls[0]).Text;
+                                if (tmpPercentage != "")
+                                { rowMaterialHierarchy[tmpcolumnnamePercentage] = Convert.ToDecimal(tmpPercentage, new CultureInfo("en")); }
                                 else
                                     rowMaterialHierarchy[tmpcolumnnamePercentage] = System.DBNull.Value;
                             }
@@ -745,14 +745,14 @@ namespace WebApplication1
                         string tmpcolumnnamePercentage = conditiontype.Rows[i]["Code"] + STRPercentage;
                         string tmpcolumnnameAmount = conditiontype.Rows[i]["Code"] + STRAmount;
 
-                        TextBox testPercentage = (TextBox)item[tmpcolumnnamePercentage].Controls[0];
-                        TextBox testAmount = (TextBox)item[tmpcolumnnameAmount].Controls[0];
+                        TextBox percentageTextBox = (TextBox)item[tmpcolumnnamePercentage].Controls[0];
+                        TextBox amountTextBox = (TextBox)item[tmpcolumnnameAmount].Controls[0];
 
-                        testPercentage.Width = Unit.Pixel(50);
-                        settings.TargetControls.Add(new TargetInput(testPercentage.UniqueID, true));
+                        percentageTextBox.Width = Unit.Pixel(50);
+                        settings.TargetControls.Add(new TargetInput(percentageTextBox.UniqueID, true));
 
-                        testAmount.Width = Unit.Pixel(50);
-                        settings.TargetControls.Add(new TargetInput(testAmount.UniqueID, true));
+                        amountTextBox.Width = Unit.Pixel(50);
+                        settings.TargetControls.Add(new TargetInput(amountTextBox.UniqueID, true));
                     }
                 }
             }
@@ -810,7 +810,7 @@ namespace WebApplication1
                 TableCell tcell = item["Node"];
                 tcell.ToolTip = tmpMaterialHierarchyNodeCode;
 
-                System.Web.UI.WebControls.Image btt = (item["columnNodeInfo"].Controls[0] as System.Web.UI.WebControls.Image);
+                System.Web.UI.WebControls.Image imageNodeInfo = (item["columnNodeInfo"].Controls[0] as System.Web.UI.WebControls.Image);
 
                 string tmpimage = "~/css/img/blank.gif";
                 string tmptooltip = "";

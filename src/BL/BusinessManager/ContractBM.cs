@@ -33,7 +33,7 @@ namespace BL.BusinessManager
             string _Percentage = "_Percentage";
             string _Amount = "_Amount";
 
-            HashSet<int> hs = new HashSet<int>();
+            HashSet<int> hsNodeIDs = new HashSet<int>();
             HashSet<string> hsConditionColumns = new HashSet<string>();
 
             foreach (ContractDataSet.ConditionTypeRow item in dtConditionType.Rows)
@@ -70,7 +70,7 @@ namespace BL.BusinessManager
                     // Keeps only the first row for each MaterialHierarchyNodeID; later duplicates
                     // are deleted even if they hold data. The cast assumes the table is a typed
                     // MaterialHierarchy table.
-                    if (!hs.Add(((MaterialHierarchyDataSet.MaterialHierarchyRow)drResultRow).MaterialHierarchyNodeID))
+                    if (!hsNodeIDs.Add(((MaterialHierarchyDataSet.MaterialHierarchyRow)drResultRow).MaterialHierarchyNodeID))
                         drResultRow.Delete();
                 }
             }

@@ -122,9 +122,9 @@ namespace BL.BusinessManager
                     // every subtree is reached once from its root.
                     int ToDeleteHierarchyLevel = Convert.ToInt16(dtMaterialHierarchy.Select("HierarchyLevel = Min(HierarchyLevel)")[0]["HierarchyLevel"]);
                     var resultMaterialHierarchyRows = (MaterialHierarchyDataSet.MaterialHierarchyRow[])dtMaterialHierarchy.Select("HierarchyLevel = " + ToDeleteHierarchyLevel);
-                    foreach (MaterialHierarchyDataSet.MaterialHierarchyRow now in resultMaterialHierarchyRows)
+                    foreach (MaterialHierarchyDataSet.MaterialHierarchyRow rowTopLevel in resultMaterialHierarchyRows)
                     {
-                        DeleteNodeWithoutChild(now, dtMaterialHierarchy, ContractMaterialHierarchyNodeIDList, ShowOnlyContractNodes);
+                        DeleteNodeWithoutChild(rowTopLevel, dtMaterialHierarchy, ContractMaterialHierarchyNodeIDList, ShowOnlyContractNodes);
                     }
 
                     // Deleted rows only leave the table here, so the caller gets the pruned
